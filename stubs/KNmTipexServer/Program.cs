@@ -46,6 +46,11 @@ namespace KNmTipexServer
             return lista;
         }
 
+        private static string Elemento(object[] datos, int indice)
+        {
+            return datos != null && datos.Length > indice ? Convert.ToString(datos[indice]) : "";
+        }
+
         private static object PrimerValor(object fila)
         {
             object[] arreglo = fila as object[];
@@ -54,9 +59,9 @@ namespace KNmTipexServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Console.WriteLine("ProgramLogin " + (pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] : ""));
-            string usuario = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
-            string clave = pDataIN != null && pDataIN.Length > 1 ? Convert.ToString(pDataIN[1]) : "";
+            string usuario = Elemento(pDataIN, 0);
+            string clave = Elemento(pDataIN, 1);
+            Console.WriteLine("ProgramLogin " + usuario);
             if (usuario == "" || clave == "")
             {
                 pDataOUT = new object[0];
@@ -177,7 +182,7 @@ namespace KNmTipexServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Registrar("EjecutarSQL", pDataIN);
-            string sentencia = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
+            string sentencia = Elemento(pDataIN, 0);
             if (sentencia == "")
             {
                 pDataOUT = new object[0];
