@@ -43,9 +43,9 @@ namespace KNmTipexBD
             // must have been called at least once before any reconnect can succeed.
             this.Set_Appserver(g_valueA, g_valueB);
             // A result of 1 from the service means the login was refused; the service's error text
-            // becomes the COM error. A dropped connection during this login returns 0 and is not
-            // treated as refused.
-            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // becomes the COM error. A dropped connection during this login returns 0 with the
+            // exception text, and is treated as refused too.
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || !string.IsNullOrEmpty(g_Txterror))
             {
                 throw new COMException(g_Txterror);
             }
@@ -55,8 +55,12 @@ namespace KNmTipexBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Builds a fresh channel each call; the previous channel is replaced without being
-            // closed here.
+            // Builds a fresh channel each call; the previous channel is aborted, as on a reconnect
+            // it may already be broken.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             ServiceWrapper<IKNmTipexWCF> instance = new ServiceWrapper<IKNmTipexWCF>(valueA, valueB);
             com = instance.Channel;
         }
@@ -116,12 +120,8 @@ namespace KNmTipexBD
             }
             catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -540,12 +540,8 @@ namespace KNmTipexBD
             }
             catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object[] boardDataIn = (object[])pDataIN;
-                object[] boardDataOut;
-                int result = com.EjecutarSQL(boardDataIn, out boardDataOut, out pStError);
-                pDataOUT = boardDataOut;
-                return result;
+                // The server may have run the statements already, so they are not run again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

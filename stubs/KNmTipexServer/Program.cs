@@ -20,10 +20,15 @@ namespace KNmTipexServer
         private static readonly Dictionary<string, List<object>> filas = new Dictionary<string, List<object>>();
         private static readonly Dictionary<string, object> parametros = new Dictionary<string, object>();
         private bool logueado;
+        /// <summary>
+        /// Espera antes de atender cada llamada salvo ProgramLogin, para simular un servidor lento.
+        /// </summary>
+        public static TimeSpan Demora = TimeSpan.Zero;
 
         private void Registrar(string operacion, params object[] valores)
         {
             Console.WriteLine(operacion + " " + string.Join(" ", valores.Select(Texto)));
+            Thread.Sleep(Demora);
             if (!logueado)
             {
                 throw new FaultException("Debe iniciar sesión (ProgramLogin) antes de llamar a " + operacion);

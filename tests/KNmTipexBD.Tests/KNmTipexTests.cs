@@ -1,8 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmTipexBD;
 using KNmTipexServer;
 using Xunit;
@@ -31,6 +33,7 @@ namespace KNmTipexBD.Tests
 
         public void Dispose()
         {
+            ServidorKNmTipex.Demora = TimeSpan.Zero;
             host.Abort();
         }
 
@@ -51,6 +54,17 @@ namespace KNmTipexBD.Tests
         {
             host.Abort();
             host = Program.Iniciar(puerto);
+        }
+
+        /// <summary>
+        /// El servidor tarda dos segundos en cada llamada y el canal de tipex espera solo uno: la
+        /// llamada vence después de que el servidor la recibió.
+        /// </summary>
+        private void Demorar()
+        {
+            object canal = typeof(KNmTipex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tipex);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromSeconds(1);
+            ServidorKNmTipex.Demora = TimeSpan.FromSeconds(2);
         }
 
         private void Guardar(string proveedor, params object[] filas)
@@ -89,6 +103,16 @@ namespace KNmTipexBD.Tests
             tipex.AS_GetRecords("Registros", 1, out leidas, 0, "", ref parametros, ref propietario);
             Assert.Equal(1, leidas);
             Assert.Equal("", parametros);
+
+            // Vencida la llamada, el delta no se reenvía: el servidor lo aplica una sola vez.
+            Demorar();
+            int errores;
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => tipex.AS_ApplyUpdates("Una vez", new object[] { new object[] { 1 } }, -1, out errores, ref propietario)).Message);
+            ServidorKNmTipex.Demora = TimeSpan.Zero;
+            Thread.Sleep(2000);
+            Conectar();
+            tipex.AS_GetRecords("Una vez", -1, out leidas, 0, "", ref parametros, ref propietario);
+            Assert.Equal(1, leidas);
         }
 
         [Fact]
@@ -166,6 +190,10 @@ namespace KNmTipexBD.Tests
 
             Assert.Equal(1, tipex.EjecutarSQL(new object[] { "" }, out salida, out error));
             Assert.Contains("vacía", error);
+
+            // Vencida la llamada, las sentencias no se ejecutan otra vez.
+            Demorar();
+            Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => tipex.EjecutarSQL(new object[] { "DELETE" }, out salida, out error)).Message);
         }
 
         [Fact]
@@ -210,12 +238,6 @@ namespace KNmTipexBD.Tests
             object parametros = DBNull.Value;
             tipex.AS_GetRecords("Reconexion", -1, out leidas, 0, null, ref parametros, ref propietario);
             Assert.Equal(1, leidas);
-
-            Reiniciar();
-            object salida;
-            string error;
-            Assert.Equal(0, tipex.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
-            Assert.Equal(new object[] { "SELECT 2" }, (object[])salida);
 
             Reiniciar();
             Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => tipex.BuscarFechaServidor()).Message);
