@@ -110,6 +110,9 @@ namespace KNmTipexBD.Tests
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => tipex.AS_ApplyUpdates("Una vez", new object[] { new object[] { 1 } }, -1, out errores, ref propietario)).Message);
             ServidorKNmTipex.Demora = TimeSpan.Zero;
             Thread.Sleep(2000);
+            // Under Mono, a host whose timed-out session is closing may accept the next connection
+            // and never read it, so the login goes to a new host.
+            Reiniciar();
             Conectar();
             tipex.AS_GetRecords("Una vez", -1, out leidas, 0, "", ref parametros, ref propietario);
             Assert.Equal(1, leidas);
