@@ -30,8 +30,8 @@ namespace KNmTipexBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
 
         public KNmTipex()
         {
@@ -41,7 +41,7 @@ namespace KNmTipexBD
         {
             // Reuses the last Set_Appserver arguments and the last ProgramLogin input, so both
             // must have been called at least once before any reconnect can succeed.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_Servidor, g_Puerto);
             // A result of 1 from the service means the login was refused; the service's error text
             // becomes the COM error. A dropped connection during this login returns 0 with the
             // exception text, and is treated as refused too.
@@ -51,17 +51,17 @@ namespace KNmTipexBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
             // Builds a fresh channel each call; the previous channel is aborted, as on a reconnect
             // it may already be broken.
             if (com != null)
             {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKNmTipexWCF> instance = new ServiceWrapper<IKNmTipexWCF>(valueA, valueB);
+            ServiceWrapper<IKNmTipexWCF> instance = new ServiceWrapper<IKNmTipexWCF>(pStServidor, pStPuerto);
             com = instance.Channel;
         }
 

@@ -8,13 +8,13 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// Canal creado hacia net.tcp://valueA:valueB/{nombre del contrato sin la I inicial}.
+        /// Canal creado hacia net.tcp://servidor:puerto/{nombre del contrato sin la I inicial}.
         /// </summary>
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
-            string address = "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1);
+            string address = "net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name.Substring(1);
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(address));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
