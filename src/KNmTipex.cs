@@ -327,10 +327,10 @@ namespace KNmTipexBD
                 // Stored before the call so the input is kept for reconnects even if this login
                 // fails.
                 g_data_in = p_data_in;
-                object[] boardDataIn = (object[])p_data_in;
-                object[] boardDataOut;
-                int result = com.ProgramLogin(boardDataIn, out boardDataOut, out p_txtError);
-                p_data_out = boardDataOut;
+                object[] pArrDataIn = (object[])p_data_in;
+                object[] pArrDataOut;
+                int result = com.ProgramLogin(pArrDataIn, out pArrDataOut, out p_txtError);
+                p_data_out = pArrDataOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException f)
@@ -358,23 +358,23 @@ namespace KNmTipexBD
         }
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] boardDataIn;
+            object[] pArrDataIn;
             // DBNull becomes { "" }; any other non-array input fails the cast outside the try.
             if (pDataIN is DBNull)
             {
-                boardDataIn = new object[1];
-                boardDataIn[0] = "";
+                pArrDataIn = new object[1];
+                pArrDataIn[0] = "";
             }
             else
             {
-                boardDataIn = (object[])pDataIN;
+                pArrDataIn = (object[])pDataIN;
             }
             try
             {
 
-                object[] boardDataOut;
-                int result = com.Generic(boardDataIn, out boardDataOut);
-                pDataOUT = boardDataOut;
+                object[] pArrDataOut;
+                int result = com.Generic(pArrDataIn, out pArrDataOut);
+                pDataOUT = pArrDataOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException f)
@@ -444,10 +444,10 @@ namespace KNmTipexBD
         {
             try
             {
-                object[] boardDataIn = (object[])pArrPrograma;
-                object[] boardDataOut;
-                com.BuscarPathProgramaArreglo(boardDataIn, pStParams, pStTipUsua, pStCodUsua, out boardDataOut);
-                pDataOUT = boardDataOut;
+                object[] pArrDataIn = (object[])pArrPrograma;
+                object[] pArrDataOut;
+                com.BuscarPathProgramaArreglo(pArrDataIn, pStParams, pStTipUsua, pStCodUsua, out pArrDataOut);
+                pDataOUT = pArrDataOut;
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -470,8 +470,8 @@ namespace KNmTipexBD
         {
             try
             {
-                object[] boardDataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(boardDataIn);
+                object[] pArrDataIn = (object[])pDataIN;
+                int result = com.GenerarRMT(pArrDataIn);
                 return result;
             }
             catch (System.ServiceModel.FaultException f)
@@ -495,8 +495,8 @@ namespace KNmTipexBD
         {
             try
             {
-                object[] boardDataIn = (object[])pDataIN;
-                com.AsignaEmpresa(boardDataIn);
+                object[] pArrDataIn = (object[])pDataIN;
+                com.AsignaEmpresa(pArrDataIn);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -519,10 +519,10 @@ namespace KNmTipexBD
         {
             try
             {
-                object[] boardDataIn = (object[])pDataIN;
-                object[] boardDataOut;
-                int result = com.EjecutarSQL(boardDataIn, out boardDataOut, out pStError);
-                pDataOUT = boardDataOut;
+                object[] pArrDataIn = (object[])pDataIN;
+                object[] pArrDataOut;
+                int result = com.EjecutarSQL(pArrDataIn, out pArrDataOut, out pStError);
+                pDataOUT = pArrDataOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException f)
@@ -532,10 +532,10 @@ namespace KNmTipexBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object[] boardDataIn = (object[])pDataIN;
-                object[] boardDataOut;
-                int result = com.EjecutarSQL(boardDataIn, out boardDataOut, out pStError);
-                pDataOUT = boardDataOut;
+                object[] pArrDataIn = (object[])pDataIN;
+                object[] pArrDataOut;
+                int result = com.EjecutarSQL(pArrDataIn, out pArrDataOut, out pStError);
+                pDataOUT = pArrDataOut;
                 return result;
             }
             catch (System.TimeoutException e)
