@@ -197,8 +197,7 @@ namespace KNmTipexBD
             }
             try
             {
-                object lStResult = com.AS_DataRequest(ProviderName, pArrData);
-                return lStResult;
+                return com.AS_DataRequest(ProviderName, pArrData);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -207,8 +206,7 @@ namespace KNmTipexBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object lStResult = com.AS_DataRequest(ProviderName, pArrData);
-                return lStResult;
+                return com.AS_DataRequest(ProviderName, pArrData);
             }
             catch (System.TimeoutException e)
             {
@@ -223,8 +221,7 @@ namespace KNmTipexBD
         {
             try
             {
-                object lStResult = com.AS_GetProviderNames();
-                return lStResult;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -233,8 +230,7 @@ namespace KNmTipexBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object lStResult = com.AS_GetProviderNames();
-                return lStResult;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException e)
             {
@@ -249,8 +245,7 @@ namespace KNmTipexBD
         {
             try
             {
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -259,8 +254,7 @@ namespace KNmTipexBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -275,8 +269,7 @@ namespace KNmTipexBD
         {
             try
             {
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException f)
             {
@@ -285,8 +278,7 @@ namespace KNmTipexBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -471,8 +463,7 @@ namespace KNmTipexBD
             try
             {
                 object[] pArrDataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(pArrDataIn);
-                return result;
+                return com.GenerarRMT(pArrDataIn);
             }
             catch (System.ServiceModel.FaultException f)
             {
